@@ -86,8 +86,7 @@ namespace Image_Spoofer.Tests {
 
         [Fact]
         public void TooLongIsRefusedFromOneCharacterPastTheLongestMessage() {
-            Bitmap image = new Bitmap(5, 2);
-            int pixels = image.Width * image.Height;
+            int pixels = 5 * 2;
 
             Assert.True((int)Call("PixelAmountOfString", new string('a', 6)) < pixels);
             Assert.True((int)Call("PixelAmountOfString", new string('a', 7)) >= pixels);
