@@ -57,6 +57,7 @@ namespace Image_Spoofer {
                     MessageBoxIcon.Hand
                 );
 
+                bitmap.Dispose();
                 return;
             }
 
@@ -69,14 +70,18 @@ namespace Image_Spoofer {
             };
 
             if (sfd.ShowDialog() == DialogResult.OK)
-                Hide(bitmap).Save(sfd.FileName);
+                using (Bitmap output = Hide(bitmap))
+                    output.Save(sfd.FileName);
+
+            bitmap.Dispose();
 
 			progress.Value = 0;
 			progress.Visible = false;
 		}
 
         private void unveilBTN_Click(object sender, EventArgs e) {
-            messageTB.Text = Unveil((Bitmap)Image.FromFile(pathTB.Text));
+            using (Bitmap bitmap = (Bitmap)Image.FromFile(pathTB.Text))
+                messageTB.Text = Unveil(bitmap);
 			progress.Value = 0;
 			progress.Visible = false;
 		}
