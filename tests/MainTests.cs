@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
@@ -11,6 +12,8 @@ namespace Image_Spoofer.Tests {
 
         private readonly Main form = new Main();
         private readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+        private readonly List<string> closedDialogs = new List<string>();
+        private readonly Timer dialogCloser = new Timer { Interval = 50 };
 
         private T Field<T>(string name) {
             return (T)typeof(Main).GetField(name, Members).GetValue(form);
@@ -20,23 +23,28 @@ namespace Image_Spoofer.Tests {
             return typeof(Main).GetMethod(name, Members).Invoke(form, args);
         }
 
-        // Shows the form as the start does; its load warning is modal, so a timer closes it.
-        private void ShowPastLoadWarning() {
-            Timer timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) => {
+        // Shows the form as the start does. Its dialogs are modal, so a timer closes each one
+        // and keeps its title.
+        private void ShowClosingDialogs() {
+            dialogCloser.Tick += (s, e) => {
                 foreach (Form open in Application.OpenForms) {
-                    if (open != form) {
-                        timer.Stop();
-                        open.Close();
+                    if (open != form && open.Visible) {
+                        closedDialogs.Add(open.Text);
+                        if (open.CancelButton != null)
+                            open.CancelButton.PerformClick();
+                        else
+                            open.Close();
                         return;
                     }
                 }
             };
-            timer.Start();
+            dialogCloser.Start();
             form.Show();
+            closedDialogs.Clear();
         }
 
         public void Dispose() {
+            dialogCloser.Dispose();
             form.Dispose();
             Directory.Delete(dir, true);
         }
@@ -78,18 +86,28 @@ namespace Image_Spoofer.Tests {
             output.Save(path);
             Field<TextBox>("pathTB").Text = path;
             Field<TextBox>("messageTB").Text = "";
-            ShowPastLoadWarning();
+            ShowClosingDialogs();
             Field<Button>("unveilBTN").PerformClick();
 
             Assert.StartsWith("Secret!", Field<TextBox>("messageTB").Text);
         }
 
         [Fact]
-        public void TooLongIsRefusedFromOneCharacterPastTheLongestMessage() {
-            int pixels = 5 * 2;
+        public void HideRefusesFromOneCharacterPastTheLongestMessage() {
+            string path = Path.Combine(dir, "image.bmp");
+            new Bitmap(5, 2).Save(path);
+            Field<TextBox>("pathTB").Text = path;
+            ShowClosingDialogs();
 
-            Assert.True((int)Call("PixelAmountOfString", new string('a', 6)) < pixels);
-            Assert.True((int)Call("PixelAmountOfString", new string('a', 7)) >= pixels);
+            Field<TextBox>("messageTB").Text = new string('a', 7);
+            Field<Button>("hideBTN").PerformClick();
+            Assert.Equal(new[] { "Image Spoofer Warning" }, closedDialogs);
+
+            closedDialogs.Clear();
+            Field<TextBox>("messageTB").Text = new string('a', 6);
+            Field<Button>("hideBTN").PerformClick();
+            Assert.NotEmpty(closedDialogs);
+            Assert.DoesNotContain("Image Spoofer Warning", closedDialogs);
         }
     }
 }
