@@ -249,7 +249,7 @@ namespace Image_Spoofer {
         private static int PixelAmountOfString(string message) {
             // One byte needs four channels and a pixel has three, so each character takes 4/3
             // pixels. For example, 10 characters need ceil(13.33) = 14 pixels.
-            return (int)Math.Ceiling(1.3333334f * message.Length);
+            return (int)Math.Ceiling(4f / 3 * message.Length);
         }
 
 		/// <summary>
