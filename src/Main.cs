@@ -96,11 +96,9 @@ namespace Image_Spoofer {
         }
 
 		private Bitmap Hide(Bitmap bitmap) {
-			string message = messageTB.Text;
-
 			progress.Visible = true;
 
-			byte[] messageBytes = Encoding.ASCII.GetBytes(message);
+			byte[] messageBytes = Encoding.ASCII.GetBytes(messageTB.Text);
 
 			// This holds three bytes per pixel in row-major order, the layout BitmapFromBytes
 			// expects. Channels past the end of the message are copied unchanged.
