@@ -165,23 +165,23 @@ namespace Image_Spoofer {
 
 			BitArray bitArray = new BitArray(cInfo);
 
-			// Two bits are kept from every 8-bit channel, so the key is a quarter of the full bit
-			// count.
-			BitArray key = new BitArray(bitArray.Length / 4);
-			int keyCounter = 0;
+			// Two bits are kept from every 8-bit channel, so the message bits are a quarter of the
+			// full bit count.
+			BitArray messageBits = new BitArray(bitArray.Length / 4);
+			int messageBitIndex = 0;
 
 			// This mirrors HideByte by taking the two lowest bits of each channel, in the same
 			// order they were written.
 			for (int i = 0; i < bitArray.Length; i += 8) {
-                key[keyCounter + 0] = bitArray[i + 0];
-                key[keyCounter + 1] = bitArray[i + 1];
-                keyCounter += 2;
+                messageBits[messageBitIndex + 0] = bitArray[i + 0];
+                messageBits[messageBitIndex + 1] = bitArray[i + 1];
+                messageBitIndex += 2;
             }
 
 			progress.Value = 50;
 			ForceRefresh();
 
-			byte[] messageBytes = BitArrayToByteArray(key);
+			byte[] messageBytes = BitArrayToByteArray(messageBits);
 
 			progress.Value = 75;
 			ForceRefresh();
